@@ -108,7 +108,10 @@ namespace Ozeki{
         private void registerAccountDetails(){
             // Adds the login page to the account details pages, so it appears beside the other
             // snap-ins.
+            OzFeatureOzekiAccount.Instance.AccountDetailsGuiPagesTypes.Add(typeof(Page_PersonalDetails));
             OzFeatureOzekiAccount.Instance.AccountDetailsGuiPagesTypes.Add(typeof(Page_LoginAndSecurity));
+            OzFeatureOzekiAccount.Instance.AccountDetailsGuiPagesTypes.Add(typeof(Page_Licenses));
+            OzFeatureOzekiAccount.Instance.AccountDetailsGuiPagesTypes.Add(typeof(Page_Account_Events));
         }
 
         protected override void StopApp(){
