@@ -341,14 +341,22 @@ namespace Ozeki
     /// <summary>
     /// The app's menu: the sitemap nodes shown in menus.
     /// </summary>
-    public class OzGPC_AppMenu : OzGPC_List
+    public class OzGPC_AppMenu : OzGPC
     {
+        private readonly OzGSN _menu;
+
         public OzGPC_AppMenu(OzGSN menu)
         {
-            foreach (var node in menu.Descendants().Where(n => n.Visibility != OzVisibility.Hidden &&
-                                                               n.Visibility != OzVisibility.HiddenInMenu))
+            _menu = menu;
+        }
+
+        public override IEnumerable<OzGPC> Children
+        {
+            get
             {
-                Add_Label(node.Name);
+                return _menu.Descendants()
+                    .Where(n => n.Visibility != OzVisibility.Hidden && n.Visibility != OzVisibility.HiddenInMenu)
+                    .Select(n => new OzGPC_Label(n.Name));
             }
         }
     }

@@ -1,5 +1,6 @@
 using System.IO;
 using Ozeki;
+using Ozeki.Ext.Notif;
 
 namespace Ozeki
 {
