@@ -7,7 +7,7 @@ namespace Ozeki
   [OzA_Icon("directory_server.svg")]
   [System.Runtime.Serialization.DataContract(Name = "OzCallRecordingService", Namespace = "Ozeki")]
   
-  public class OzCallRecordingService : OzUser
+  public class OzCallRecordingService : OzUser, IOzP2PMessageHandler
   {
     #region Constructor
     public const string ServiceNamePrefix = "CallRecordingService";
@@ -176,9 +176,9 @@ namespace Ozeki
     {
       string key = "CallRecordingService@localhost";
 
-      // The existing entry is looked up under the bare prefix, not the full key.
+      // The existing entry is looked up under the full key.
       if (OzConnectionManager.Instance.ContainsKey(key))
-        return (OzCallRecordingService)OzConnectionManager.Instance[ServiceNamePrefix];
+        return (OzCallRecordingService)OzConnectionManager.Instance[key];
 
       OzCallRecordingService s = new OzCallRecordingService();
       OzConnectionManager.Instance.Add(s);
@@ -238,8 +238,7 @@ namespace Ozeki
     {
       if (!OzRecordedConversationManager.Instance.ContainsKey(pdu.ConversationID))
       {
-        // This is the viewed report, though the log text says delivery report.
-        OzLogger.Log(this.M.LogSource, LogLevel.Error, "Delivery report received. Could not find matching conversation. " + pdu.ConversationID);
+        OzLogger.Log(this.M.LogSource, LogLevel.Error, "Viewed report received. Could not find matching conversation. " + pdu.ConversationID);
         return;
       }
     }

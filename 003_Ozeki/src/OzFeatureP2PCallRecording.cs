@@ -98,6 +98,7 @@ namespace Ozeki
 
     protected override void DoStart()
     {
+      OzCallRecordingService.Instance.EnableService(Config.EnableCallRecording);
     }
 
     protected override void DoStop()

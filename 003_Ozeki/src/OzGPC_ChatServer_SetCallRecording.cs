@@ -18,9 +18,9 @@ namespace Ozeki
 
     public override void IndexB(OzHttpRequestParams r)
     {
-      // The first request shows the introduction only; a later request, once Content is an
-      // HtmlInclude, swaps in the config form once.
-      if (!(this.Content is OzGPC_HtmlInclude))
+      // The first request shows the introduction only; the next one swaps in the config form,
+      // which then stays.
+      if (!(this.Content is OzGPC))
         this.Content = this.CreateIntroduction();
       else if (_publicKeyTextArea == null)
         this.Content = this.CreateConfigGPC();

@@ -1,5 +1,6 @@
 // The server host's part: starts the program as the host does and prints what the host shows.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Ozeki;
 
@@ -30,6 +31,15 @@ namespace Examples.Server
             }
 
             Console.WriteLine("Started features: " + string.Join(", ", OzFeatureManager.Instance.Started.Select(f => f.EntityDescription.NiceTypeName)));
+            Console.WriteLine("Connections: " + string.Join(", ", OzConnectionManager.Instance.Items.Select(u => u.NameAtDomain + " (" + u.ConnectionState + ")")));
+
+            // The directory server GUI shows the call recording control; its second render shows the form.
+            var request = new OzHttpRequestParams(OzHttpSessionManager.Instance.Create("admin", "localhost"), new Dictionary<string, string>());
+            var callRecording = new OzGPC_ChatServer_CallRecording();
+            callRecording.IndexB(request);
+            callRecording.IndexB(request);
+            Console.WriteLine("Directory server GUI, call recording:");
+            Console.Write(callRecording.Render());
         }
 
         private static void printNode(OzGSN node, int depth)

@@ -142,6 +142,43 @@ namespace Ozeki
         }
     }
 
+    [AttributeUsage(AttributeTargets.Class)]
+    public class OzA_FormHeader : Attribute
+    {
+        public string DescriptionLabel { get; set; }
+    }
+
+    public static class OzA
+    {
+        public enum LabelPosition
+        {
+            Above,
+            Left
+        }
+    }
+
+    /// <summary>
+    /// How a settings member shows on the settings form.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property)]
+    public class OzA_Form : Attribute
+    {
+        public OzA_Form(string name)
+        {
+        }
+
+        public string After { get; set; }
+        public string Label { get; set; }
+        public OzA.LabelPosition LabelPosition { get; set; }
+        public Type Type { get; set; }
+        public string CSSStyle { get; set; }
+        public string GroupBox { get; set; }
+        public string TabPage { get; set; }
+        public int Order { get; set; }
+        public string Below { get; set; }
+        public string Description { get; set; }
+    }
+
     //
     // Logging
     //
@@ -241,7 +278,10 @@ namespace Ozeki
         {
         }
 
-        internal void Start()
+        /// <summary>
+        /// Host step: the feature manager starts the feature after its dependencies.
+        /// </summary>
+        public void Start()
         {
             if (IsStarted)
             {

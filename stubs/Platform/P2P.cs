@@ -229,6 +229,11 @@ namespace Ozeki
             S2S_LinkAvailability = new object();
         }
 
+        protected override void DoStop()
+        {
+            S2S_LinkAvailability = null;
+        }
+
         /// <summary>
         /// Sends a PDU to the network and delivers it to the connection at its address.
         /// </summary>
