@@ -200,10 +200,7 @@ namespace Ozeki
         public OzGPC Menu { get; set; }
         public OzGPC Page { get; set; }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return new[] { Title, Toolbar, Menu, Page }.Where(c => c != null); }
-        }
+        public override IEnumerable<OzGPC> Children => new[] { Title, Toolbar, Menu, Page }.Where(c => c != null);
 
         /// <summary>
         /// Host step: the browser asks for the page again.
@@ -298,10 +295,7 @@ namespace Ozeki
             _rightContent = rightContent;
         }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return _rightContent == null ? _items : _items.Concat(new[] { _rightContent }); }
-        }
+        public override IEnumerable<OzGPC> Children => _rightContent == null ? _items : _items.Concat(new[] { _rightContent });
 
         /// <summary>
         /// The button links to the page of that name under the prefix.
@@ -379,20 +373,11 @@ namespace Ozeki
 
         public abstract string AppName { get; }
 
-        public virtual string ProductCode
-        {
-            get { return ""; }
-        }
+        public virtual string ProductCode => "";
 
-        public virtual string Slogen
-        {
-            get { return ""; }
-        }
+        public virtual string Slogen => "";
 
-        public virtual string Icon
-        {
-            get { return Desktop_icon; }
-        }
+        public virtual string Icon => Desktop_icon;
 
         public bool CanInstallOnDesktop { get; set; }
         public bool CanInstallInStartMenu { get; set; }
@@ -400,10 +385,7 @@ namespace Ozeki
         public OzGSN AppSitemap { get; set; }
         public OzGPC_Toolbar Toolbar { get; private set; }
 
-        public OzLogSource LogSource
-        {
-            get { return M.LogSource; }
-        }
+        public OzLogSource LogSource => M.LogSource;
 
         public virtual void CreatePages()
         {
@@ -466,10 +448,7 @@ namespace Ozeki
 
         public readonly List<FenreRa> Installed = new List<FenreRa>();
 
-        public IEnumerable<FenreRa> Desktop
-        {
-            get { return Installed.Where(a => a.CanInstallOnDesktop); }
-        }
+        public IEnumerable<FenreRa> Desktop => Installed.Where(a => a.CanInstallOnDesktop);
 
         public void InstallIfNotInstalled(FenreRa app)
         {

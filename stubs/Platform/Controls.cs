@@ -203,15 +203,9 @@ namespace Ozeki
         {
         }
 
-        public virtual IEnumerable<OzGPC> Children
-        {
-            get { return Enumerable.Empty<OzGPC>(); }
-        }
+        public virtual IEnumerable<OzGPC> Children => Enumerable.Empty<OzGPC>();
 
-        protected virtual string RenderText
-        {
-            get { return null; }
-        }
+        protected virtual string RenderText => null;
 
         public IEnumerable<OzGPC> Descendants()
         {
@@ -308,10 +302,7 @@ namespace Ozeki
     {
         public OzGPC Content { get; set; }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return Content == null ? Enumerable.Empty<OzGPC>() : new[] { Content }; }
-        }
+        public override IEnumerable<OzGPC> Children => Content == null ? Enumerable.Empty<OzGPC>() : new[] { Content };
     }
 
     public class OzGPC_List : OzGPC
@@ -321,10 +312,7 @@ namespace Ozeki
         public OzListItemType Orientation { get; set; }
         public string ItemDistance { get; set; }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return _items; }
-        }
+        public override IEnumerable<OzGPC> Children => _items;
 
         public void Add(OzGPC item)
         {
@@ -362,10 +350,7 @@ namespace Ozeki
 
         public string Text { get; set; }
 
-        protected override string RenderText
-        {
-            get { return Text; }
-        }
+        protected override string RenderText => Text;
     }
 
     public class OzGPC_PasswordLabel : OzGPC_Label
@@ -391,10 +376,7 @@ namespace Ozeki
 
         public string Source { get; private set; }
 
-        protected override string RenderText
-        {
-            get { return Source; }
-        }
+        protected override string RenderText => Source;
 
         public static OzGPC CreateIconWithName(string icon, string name)
         {
@@ -413,10 +395,7 @@ namespace Ozeki
 
         public string Text { get; private set; }
 
-        protected override string RenderText
-        {
-            get { return Text; }
-        }
+        protected override string RenderText => Text;
     }
 
     public class OzGPC_Button_Url : OzGPC_Button
@@ -438,10 +417,7 @@ namespace Ozeki
     {
         public T Value { get; set; }
 
-        protected override string RenderText
-        {
-            get { return Convert.ToString(Value); }
-        }
+        protected override string RenderText => Convert.ToString(Value);
 
         void IOzPostedInput.SetPostedValue(string value)
         {
@@ -487,15 +463,9 @@ namespace Ozeki
             _included = included;
         }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return _included == null ? Enumerable.Empty<OzGPC>() : new[] { _included }; }
-        }
+        public override IEnumerable<OzGPC> Children => _included == null ? Enumerable.Empty<OzGPC>() : new[] { _included };
 
-        protected override string RenderText
-        {
-            get { return _html; }
-        }
+        protected override string RenderText => _html;
     }
 
     public class OzGPC_TabControl : OzGPC_List
@@ -564,10 +534,7 @@ namespace Ozeki
         public readonly List<OzGPC> ActionsButtons = new List<OzGPC>();
         public readonly OzGridFilterManager<T> FilterManager = new OzGridFilterManager<T>();
 
-        public IEnumerable<T> Rows
-        {
-            get { return _manager.Items.Where(i => FilterManager.Filter.All(f => f(i))); }
-        }
+        public IEnumerable<T> Rows => _manager.Items.Where(i => FilterManager.Filter.All(f => f(i)));
 
         public override IEnumerable<OzGPC> Children
         {

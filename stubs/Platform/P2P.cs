@@ -82,20 +82,11 @@ namespace Ozeki
         public OzConnectionState ConnectionState { get; private set; }
         public OzPowerHost PowerHost { get; private set; }
 
-        public virtual string Domain
-        {
-            get { return ""; }
-        }
+        public virtual string Domain => "";
 
-        public string NameAtDomain
-        {
-            get { return Name + "@" + Domain; }
-        }
+        public string NameAtDomain => Name + "@" + Domain;
 
-        public virtual OzConnectionMode ConnectionMode
-        {
-            get { return OzConnectionMode.Manual; }
-        }
+        public virtual OzConnectionMode ConnectionMode => OzConnectionMode.Manual;
 
         public virtual OzVisibility GetVisiblity()
         {
@@ -261,20 +252,14 @@ namespace Ozeki
         public string LocalIP { get; set; } = "127.0.0.1";
         public int P2PListenerPort { get; set; } = 7780;
 
-        internal static OzConf_Network Current
-        {
-            get { return OzConfigManager.Instance.Select<OzConf_Network>("Network", out _); }
-        }
+        internal static OzConf_Network Current => OzConfigManager.Instance.Select<OzConf_Network>("Network", out _);
     }
 
     public class OzNetworkInfo
     {
         public static readonly OzNetworkInfo Instance = new OzNetworkInfo();
 
-        public IPAddress DefaultIP
-        {
-            get { return IPAddress.Parse(OzConf_Network.Current.LocalIP); }
-        }
+        public IPAddress DefaultIP => IPAddress.Parse(OzConf_Network.Current.LocalIP);
     }
 
     public static class OzFeatureP2PTransport
@@ -307,10 +292,7 @@ namespace Ozeki
         /// <summary>
         /// The server's key pair.
         /// </summary>
-        public static OzRSAKeys RSAKey
-        {
-            get { return _rsaKey.Value; }
-        }
+        public static OzRSAKeys RSAKey => _rsaKey.Value;
     }
 
     /// <summary>
@@ -375,10 +357,7 @@ namespace Ozeki
         public readonly Dictionary<int, OzLinearGradient> SeparatorColors = new Dictionary<int, OzLinearGradient>();
         public int[] Ranges { get; private set; }
 
-        public override IEnumerable<OzGPC> Children
-        {
-            get { return _contents.Values; }
-        }
+        public override IEnumerable<OzGPC> Children => _contents.Values;
 
         public void SetContent(int slot, OzGPC content)
         {
