@@ -92,6 +92,12 @@ namespace Android.Webkit
 
         public static CookieManager Instance { get; } = new CookieManager();
 
+        // Host step: the user clears the browser's cookies.
+        public void RemoveAllCookie()
+        {
+            cookies.Clear();
+        }
+
         public string GetCookie(string url) => cookies.TryGetValue(url, out var list) ? string.Join("; ", list) : null;
 
         public void SetCookie(string url, string value)

@@ -241,7 +241,10 @@ namespace Ozeki
         {
         }
 
-        internal void Start()
+        /// <summary>
+        /// Host step: the feature manager starts the feature, after its dependencies.
+        /// </summary>
+        public void Start()
         {
             if (IsStarted)
             {
