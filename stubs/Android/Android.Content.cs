@@ -32,11 +32,6 @@ namespace Android.Content
             service.OnStartCommand(intent, 0, service.StartId = 1);
         }
 
-        public virtual void StartForegroundService(Intent intent)
-        {
-            StartService(intent);
-        }
-
         public virtual bool StopService(Intent intent)
         {
             var service = Service.Running.Find(s => s.GetType() == intent.Component);

@@ -197,8 +197,6 @@ namespace Ozeki
     /// </summary>
     public class OzLogSource
     {
-        public static readonly List<OzLogSource> Syslog = new List<OzLogSource>();
-
         private OzLogSource(string name)
         {
             Name = name;

@@ -251,6 +251,7 @@ namespace Ozeki
 
         public string LocalIP { get; set; } = "127.0.0.1";
         public int P2PListenerPort { get; set; } = 7780;
+        public int WebGuiPort { get; set; } = 9515;
 
         internal static OzConf_Network Current => OzConfigManager.Instance.Select<OzConf_Network>("Network", out _);
     }
@@ -260,6 +261,8 @@ namespace Ozeki
         public static readonly OzNetworkInfo Instance = new OzNetworkInfo();
 
         public IPAddress DefaultIP => IPAddress.Parse(OzConf_Network.Current.LocalIP);
+
+        public int WebGuiPort => OzConf_Network.Current.WebGuiPort;
     }
 
     public static class OzFeatureP2PTransport

@@ -180,6 +180,7 @@ namespace ChatClient.Tests
             Assert.Equal(OzDateTime.DateTimeToUnix(last.CreateDate), messages.Last().Timestamp);
             Assert.Equal((Ozeki.Droid.Resource.Mipmap.square, 13840175), (notification.LargeIcon.ResourceId, notification.Color));
             Assert.Equal(new[] { "Reply", "Mark as Read" }, notification.Actions.Select(a => a.Title));
+            Assert.Equal("reply_input", notification.Actions[0].GetRemoteInputs().Single().ResultKey);
 
             chat.Conversation.CreateViewReport_ViewedOnGUI(new OzFriend(chat.Me, "127.0.0.1"));
             Assert.Empty(chat.Posted);
