@@ -46,7 +46,8 @@ namespace Examples.Server
         {
             var groups = string.Join(", ", node.AllowedUserGroups.Select(g => g.Name));
             Console.WriteLine(new string(' ', depth * 2) + node.Name + " [" + (node.PageType == null ? "-" : node.PageType.Name) + ", " +
-                              node.Visibility + (groups == "" ? "" : ", allowed: " + groups) + "]");
+                              node.Visibility + (groups == "" ? "" : ", allowed: " + groups) +
+                              (node.InitParam == null ? "" : ", given " + string.Join(", ", node.InitParam.Select(p => p.GetType().Name))) + "]");
             foreach (var child in node.Children)
             {
                 printNode(child, depth + 1);
