@@ -98,7 +98,6 @@ namespace Android.App
 
     public enum StartCommandResult
     {
-        NotSticky = 2,
         Sticky = 1
     }
 
@@ -163,8 +162,7 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags
     {
-        UpdateCurrent = 134217728,
-        Immutable = 67108864
+        UpdateCurrent = 134217728
     }
 
     public class PendingIntent
