@@ -22,7 +22,8 @@ namespace Examples.ChatClient
 
             foreach (var activity in Activity.Running)
             {
-                Console.WriteLine("Activity: " + activity.GetType().FullName + ", title: " + activity.Title);
+                Console.WriteLine("Activity: " + activity.GetType().FullName + ", title: " + activity.Title +
+                                  ", Chat button shown: " + (activity as OzServiceStarterActivity)?.ChatButtonShown);
             }
 
             Console.WriteLine("Permissions asked for: " + string.Join(", ", Activity.RequestedPermissions));

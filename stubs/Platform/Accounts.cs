@@ -307,10 +307,20 @@ namespace Ozeki
         }
     }
 
+    /// <summary>
+    /// Shows an entity read-only: each public property that it stores, with its value.
+    /// </summary>
     public class OzGPC_EntityDetails : OzGPC_TabControl
     {
         public OzGPC_EntityDetails(OzHttpRequestParams r, OzEntity entity)
         {
+            var properties = new OzGPC_List();
+            foreach (var property in entity.GetType().GetProperties().Where(p => p.GetSetMethod() != null))
+            {
+                properties.Add_Label(property.Name + ": " + property.GetValue(entity));
+            }
+
+            AddTab(new OzGPC_Label(entity.EntityDescription.NiceTypeName), properties);
         }
 
         public void AddTab(OzProvidedTabPage tab)

@@ -58,6 +58,9 @@ namespace Ozeki
         public OzGPC Title { get; private set; }
         public OzGPC Menu { get; private set; }
 
+        // On a details page: finds the entity of an ID.
+        internal Func<string, OzEntity> FindEntity { get; private set; }
+
         private OzGSN add(OzGSN child)
         {
             child.Parent = this;
@@ -83,11 +86,13 @@ namespace Ozeki
         }
 
         /// <summary>
-        /// Adds the hidden page that shows one entity of that type.
+        /// Adds the hidden page that shows one entity of that type, the one its link's "id" names.
         /// </summary>
         public OzGSN AddDetailsPage<T>(bool readOnly) where T : OzEntity
         {
-            return add(new OzGSN(typeof(T).Name, typeof(OzGPC_EntityDetails), null, OzVisibility.Hidden, null));
+            var node = add(new OzGSN(typeof(T).Name, typeof(OzGPC_EntityDetails), null, OzVisibility.Hidden, null));
+            node.FindEntity = OzItemManager<T>.Find;
+            return node;
         }
 
         public void SetToolbar(OzGPC toolbar)
@@ -130,7 +135,7 @@ namespace Ozeki
         /// <summary>
         /// Host step: a browser opens a link for a session. Finds the app by its prefix and the page
         /// by name; gives null when the session's user is outside the allowed groups of the page or
-        /// of any node above it.
+        /// of any node above it, or when a details page's "id" names no entity.
         /// </summary>
         public OzBrowserPage Open(string link, OzHttpSession session)
         {
@@ -153,7 +158,19 @@ namespace Ozeki
             }
 
             var request = new OzHttpRequestParams(session, parameters);
-            var page = (OzGPC)Activator.CreateInstance(node.PageType, node.InitParam ?? new object[0]);
+            var initParam = node.InitParam ?? new object[0];
+            if (node.FindEntity != null)
+            {
+                var entity = parameters.TryGetValue("id", out var id) ? node.FindEntity(id) : null;
+                if (entity == null)
+                {
+                    return null;
+                }
+
+                initParam = new object[] { request, entity };
+            }
+
+            var page = (OzGPC)Activator.CreateInstance(node.PageType, initParam);
             var ancestors = node.SelfAndAncestors().ToList();
             var view = new OzBrowserPage(request)
             {

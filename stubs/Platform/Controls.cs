@@ -536,6 +536,26 @@ namespace Ozeki
 
         public IEnumerable<T> Rows => _manager.Items.Where(i => FilterManager.Filter.All(f => f(i)));
 
+        /// <summary>
+        /// Host step: a click on the row of that ID, for a request. Where an app's sitemap holds a
+        /// details page for the entity type, the browser opens its link; else the row shows the
+        /// parts' own details control for the type, or the platform's.
+        /// </summary>
+        public OzGPC OpenRow(string id, OzHttpRequestParams request)
+        {
+            var item = Rows.First(r => r.ID == id);
+            var page = OzSiteMap.Instance.Descendants().FirstOrDefault(n => n.FindEntity != null && n.Name == typeof(T).Name);
+            if (page != null)
+            {
+                var app = page.SelfAndAncestors().First(n => n.Prefix != null);
+                var link = "/" + OzHttpUtility.UrlEncode(app.Prefix) + "/?a=" + OzHttpUtility.UrlEncode(page.Name) + "&id=" + id;
+                return OzSiteMap.Instance.Open(link, request.Session);
+            }
+
+            var details = OzPartTypes.Find("OzGPC_{0}Details", typeof(T)) ?? typeof(OzGPC_EntityDetails);
+            return (OzGPC)Activator.CreateInstance(details, request, item);
+        }
+
         public override IEnumerable<OzGPC> Children
         {
             get

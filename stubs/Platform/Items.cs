@@ -1,5 +1,6 @@
 // Stand-in of the host platform for this project: item managers and settings, held in memory.
 // Managers made persistent on the same database and table share one store.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,7 +11,28 @@ namespace Ozeki
         private static readonly Dictionary<string, Dictionary<string, OzEntity>> _tables =
             new Dictionary<string, Dictionary<string, OzEntity>>();
 
+        private static readonly List<OzItemManager<T>> _managers = new List<OzItemManager<T>>();
+
         private Dictionary<string, OzEntity> _store = new Dictionary<string, OzEntity>();
+
+        public OzItemManager()
+        {
+            lock (_managers)
+            {
+                _managers.Add(this);
+            }
+        }
+
+        /// <summary>
+        /// The item of that ID in the first manager of this type that holds one; else null.
+        /// </summary>
+        internal static T Find(string id)
+        {
+            lock (_managers)
+            {
+                return _managers.Select(m => m.Items.FirstOrDefault(i => i.ID == id)).FirstOrDefault(i => i != null);
+            }
+        }
 
         /// <summary>
         /// Keeps the items in the shared store of that database table.
@@ -86,9 +108,27 @@ namespace Ozeki
             }
         }
 
+        /// <summary>
+        /// The parts' own grid of this entity type where one is loaded, else the plain grid.
+        /// </summary>
         public OzGPC Admin()
         {
-            return new OzGPC_GWF<T>(this, new OzEntityDescription(GetType()), OzListItemType.Table);
+            var desc = new OzEntityDescription(GetType());
+            var grid = OzPartTypes.Find("OzGPC_GWF4{0}", typeof(T));
+            return grid != null ? (OzGPC)Activator.CreateInstance(grid, this, desc) : new OzGPC_GWF<T>(this, desc, OzListItemType.Table);
+        }
+    }
+
+    internal static class OzPartTypes
+    {
+        /// <summary>
+        /// The type the parts name after an entity type OzX ({0} stands for X), in the loaded
+        /// assemblies; else null.
+        /// </summary>
+        public static Type Find(string format, Type entityType)
+        {
+            var name = "Ozeki." + string.Format(format, entityType.Name.Substring(2));
+            return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null);
         }
     }
 

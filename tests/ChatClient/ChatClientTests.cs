@@ -112,7 +112,8 @@ namespace ChatClient.Tests
         [Fact]
         public void LaunchAsksForTheRequiredPermissionsOnlyAndStartsTheKernelWithChats()
         {
-            Assert.Equal("Chat Client", Device.Launch().Title);
+            var launched = Device.Launch();
+            Assert.Equal(("Chat Client", true), (launched.Title, launched.ChatButtonShown));
             // The platform also asks about the camera, the microphone and the contacts: not required here.
             Assert.Equal(new[]
             {
@@ -129,6 +130,10 @@ namespace ChatClient.Tests
             var channel = Assert.Single(NotificationManagerCompat.From(Application.Context).NotificationChannels);
             Assert.Equal(("Chats", NotificationImportance.High), (channel.Name, channel.Importance));
             Assert.Contains(OzChatNotificationBroadcastReceiver.MSG_CHAT_NOTIFICATION, OzFeatureAndroid.Instance.Callbacks);
+
+            launched.PressChat();
+            var browser = Assert.IsType<OzBrowserActivity>(Activity.Running.Last());
+            Assert.Equal((OzKernelService.GetChatGuiUrl(), ActivityFlags.SingleTop | ActivityFlags.NewTask), (browser.Intent.GetStringExtra("url"), browser.Intent.Flags));
         }
 
         [Fact]

@@ -102,7 +102,7 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void LicensesListTheCodesAndTheLicenceServerRefusesDownloadsAndActivation()
+        public void LicensesListTheCodesWhoseRowsOpenTheirDetailsAndTheLicenceServerRefusesDownloadsAndActivation()
         {
             OzLicenseCodeManager.Instance.Add(new OzLicenseCode { Code = "CODE-1" });
             OzLicenseCodeManager.Instance.Add(new OzLicenseCode { Code = "CODE-2" });
@@ -111,6 +111,13 @@ namespace Server.Tests
             var grid = Host.Find<OzGPC_Grid<OzLicenseCode>>(page);
             Assert.Equal("My license codes", grid.Display.TitleLabel);
             Assert.Equal(new[] { "CODE-1", "CODE-2" }, grid.Rows.Select(c => c.Code).OrderBy(c => c));
+
+            var code = grid.Rows.Single(c => c.Code == "CODE-1");
+            var details = (OzBrowserPage)grid.OpenRow(code.ID, new OzHttpRequestParams(admin, new Dictionary<string, string>()));
+            Assert.Equal(("OzLicenseCode", code.ID), (details.Request.RequestParamList["a"], details.Request.RequestParamList["id"]));
+            Assert.NotNull(Host.Find<OzGPC_Label>(details.Page, l => l.Text == "Code: CODE-1"));
+            Assert.Null(Host.Open("/My+Account/?a=OzLicenseCode&id=unknown", admin));
+            Assert.Null(Host.Open("/My+Account/?a=OzLicenseCode", admin));
 
             var activation = Host.Open(((OzGPC_Button_Url)Host.Button(page, "Add license code")).Url, admin);
             Assert.IsType<Page_ProductActivation>(activation.Page);

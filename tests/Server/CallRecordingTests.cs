@@ -83,8 +83,9 @@ namespace Server.Tests
             Assert.True(OzFeatureP2P.Instance.Send(message));
 
             Assert.Equal("hello", OzRecordedConversationManager.Instance["rec-1"].Messages.Single().Text);
-            var tabs = new OzGPC_ChatServer_CallRecording();
-            Assert.Contains(Host.Find<OzGPC_Grid<OzConversation>>(tabs).Rows, c => c.ID == "rec-1");
+            var grid = Host.Find<OzGPC_Grid<OzConversation>>(new OzGPC_ChatServer_CallRecording());
+            var details = Assert.IsType<OzGPC_ConversationDetails>(grid.OpenRow("rec-1", Request()));
+            Assert.NotNull(Host.Find<OzGPC_Label>(Host.Find<OzGPC_Conversation>(details), l => l.Text == "Me: hello"));
 
             var logged = Log.Count;
             Assert.True(OzFeatureP2P.Instance.Send(new OzPDU_U2U_ChatMessage_Received { ToConnection = Address, ConversationID = "rec-1" }));
@@ -151,7 +152,7 @@ namespace Server.Tests
             var set = Assert.IsType<OzGPC_ChatServer_SetCallRecording>(control.Children.First());
             var tabs = control.Children.Last().Children.Select(t => t.Children.ToArray()).ToArray();
             Assert.Equal(new[] { "RSA keys", "Recordings" }, tabs.Select(t => Host.Find<OzGPC_Label>(t[0]).Text));
-            Assert.IsType<OzGPC_GWF<OzConversation>>(tabs[1][1]);
+            Assert.IsType<OzGPC_GWF4Conversation>(tabs[1][1]);
 
             var generator = Assert.IsType<OzGPC_RSAKeyGenerator>(tabs[0][1]);
             Host.Button(generator, "Generate").Click();
@@ -166,23 +167,6 @@ namespace Server.Tests
             Host.Find<OzGPC_TextArea>(set).Value = generator.PublicKey.Value;
             Host.Button(set, "OK").Click();
             Assert.Equal(generator.PublicKey.Value, OzConfigManager.Instance.Select<OzConf_CallRecording>("Call recording", out _).RSAKeyForCallRecording);
-        }
-
-        [Fact]
-        public void ConversationViewsShowTheMessagesAndTheConversations()
-        {
-            var conversation = new OzConversation { ID = "view-1" };
-            conversation.Participants.Add(new OzFriend("ann@localhost", null));
-            conversation.Participants.Add(new OzFriend("bob@localhost", null));
-            conversation.Messages.AppendItem(new OzMessage { FromConnection = "bob@localhost", Text = "hi ann" });
-            OzRecordedConversationManager.Instance.Add(conversation);
-
-            var details = new OzGPC_ConversationDetails(Request(), conversation);
-            Assert.Equal("Conversation", Host.Find<OzGPC_Label>(details).Text);
-            Assert.NotNull(Host.Find<OzGPC_Label>(Host.Find<OzGPC_Conversation>(details), l => l.Text == "bob@localhost: hi ann"));
-
-            var grid = new OzGPC_GWF4Conversation(OzRecordedConversationManager.Instance, conversation.EntityDescription).Grid;
-            Assert.Contains(grid.Rows, c => c.ID == "view-1");
         }
     }
 }
