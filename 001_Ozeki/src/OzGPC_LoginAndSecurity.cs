@@ -50,8 +50,8 @@ namespace Ozeki{
             var forkedAccount = _account.M.Fork() as OzOzekiAccount;
 
             forkedAccount.Name = _inputFields[labelFullName].Value;
-            // Email is copied back from its read-only field, so it keeps the shown value.
-            forkedAccount.Email = _inputFields[labelEmail].Value;
+            // Email is read-only: it keeps the account's value, whatever the client posts for it.
+            forkedAccount.Email = _account.Email;
             forkedAccount.PhoneNumber = _inputFields[labelPhoneNumber].Value;
             
             // Raise throws nothing when no handler is attached, so unhandled submits are dropped.

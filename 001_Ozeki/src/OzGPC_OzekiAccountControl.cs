@@ -35,6 +35,7 @@ namespace Ozeki{
                     _currentAccount = null;
                 }
 
+                Content?.Dispose();
                 Content = createOzekiImage();
                 Refresh();
                 return;
@@ -101,6 +102,7 @@ namespace Ozeki{
             }
 
             OzOzekiAccountManager.Instance.CallOnGuiLogout(_currentAccount, _currentSession);
+            Content?.Dispose();
             Content = createOzekiImage();
             _currentAccount = null;
             Refresh();

@@ -16,6 +16,8 @@ namespace Ozeki{
             // any field changes.
             var lastEmail = _account.Email;
             var lastPassword = _account.Password;
+            var lastName = _account.Name;
+            var lastPhoneNumber = _account.PhoneNumber;
             var changedSomething = false;
             
             
@@ -36,12 +38,14 @@ namespace Ozeki{
 
             string errorMessage;
             // The local record is stored only after the server accepts it; on failure the
-            // in-memory account still holds the new values.
+            // in-memory account gets its old values back.
             if (OzOzekiAccount_WebClient.Instance.UpdateDetails(_account, lastEmail, lastPassword, out errorMessage)){
                 OzOzekiAccountManager.Instance.UpdateItem(_account);
                 return;
             }
 
+            _account.Name = lastName;
+            _account.PhoneNumber = lastPhoneNumber;
             OzGPC_ListDialog.ShowMessage(title, OzDialogType.Error, errorMessage);
         }
 

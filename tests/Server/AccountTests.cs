@@ -90,7 +90,8 @@ namespace Server.Tests
 
             var account = LoggedIn(session, "control@example.com");
             page.Index();
-            Assert.Equal(account.ToString(), (control.Content as OzGPC_AccountControl).Text);
+            var shown = (OzGPC_AccountControl)control.Content;
+            Assert.Equal(account.ToString(), shown.Text);
 
             var otherAccount = LoggedIn(other, "other@example.com");
             OzOzekiAccountManager.Instance.CallOnGuiLogout(otherAccount, other);
@@ -99,6 +100,7 @@ namespace Server.Tests
             account.Logout();
             Assert.Null(OzOzekiAccountManager.Instance.FindAccount(session));
             Assert.IsType<OzGPC_Image>(control.Content);
+            Assert.True(shown.IsDisposed);
         }
 
         [Fact]
@@ -154,7 +156,7 @@ namespace Server.Tests
 
         private static void Submit(OzGPC_LoginAndSecurity form, OzHttpSession session, string action, string name, string phone)
         {
-            var fields = new Dictionary<string, string> { { "ca", action }, { "Full name_input", name }, { "Phone number_input", phone } };
+            var fields = new Dictionary<string, string> { { "ca", action }, { "Email_input", "posted@example.com" }, { "Full name_input", name }, { "Phone number_input", phone } };
             form.PostClientAction(session, fields);
             Host.WaitForJobs();
         }
@@ -176,7 +178,7 @@ namespace Server.Tests
 
             var stored = OzOzekiAccountManager.Instance[account.Email];
             Assert.Equal(new[] { "New Name", "222" }, new[] { stored.Name, stored.PhoneNumber });
-            Assert.NotNull(Host.Find<OzGPC_Label>(tabs, l => l.Text.Contains("Updating persinal details")));
+            Assert.NotNull(Host.Find<OzGPC_Label>(tabs, l => l.Text.Contains("Updating persinal detailsNew Name <submit@example.com>")));
         }
 
         [Fact]
@@ -194,7 +196,7 @@ namespace Server.Tests
 
             Submit(form, session, "OnSubmit", "New Name", "111");
             Assert.Equal("Error: Invalid email or password", Host.Find<OzGPC_ListDialog>(tabs).Text);
-            Assert.Equal("Old Name", OzOzekiAccountManager.Instance[account.Email].Name);
+            Assert.Equal(("Old Name", "Old Name"), (account.Name, OzOzekiAccountManager.Instance[account.Email].Name));
         }
 
         [Fact]
