@@ -164,7 +164,7 @@ namespace Ozeki.Droid
         private static NotificationCompat.Action createActionReply(Context context, string conversationId)
         {
             var intent = createIntent(context, ACTION_REPLY, conversationId);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, conversationId.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
             return new NotificationCompat.Action.Builder(-1, "Reply", pendingIntent)
                 .SetSemanticAction(NotificationCompat.Action.SemanticActionReply)
                 .SetShowsUserInterface(false)
@@ -181,7 +181,7 @@ namespace Ozeki.Droid
         private static NotificationCompat.Action createActionMarkAsRead(Context context, string conversationId)
         {
             var intent = createIntent(context, ACTION_MARK_AS_READ, conversationId);
-            var pendingIntent = PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetBroadcast(context, conversationId.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
             return new NotificationCompat.Action.Builder(-1, "Mark as Read", pendingIntent)
                 .SetSemanticAction(NotificationCompat.Action.SemanticActionMarkAsRead)
                 .SetShowsUserInterface(false)
@@ -191,13 +191,13 @@ namespace Ozeki.Droid
         private static PendingIntent createPendingIntentOpenChat(Context context, string conversationId)
         {
             var intent = createIntent(context, ACTION_OPEN_CHAT, conversationId);
-            return PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            return PendingIntent.GetBroadcast(context, conversationId.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
         }
 
         private static PendingIntent createPendingIntentRemoveNotification(Context context, string conversationId)
         {
             var intent = createIntent(context, ACTION_CANCEL, conversationId);
-            return PendingIntent.GetBroadcast(context, 0, intent, PendingIntentFlags.UpdateCurrent);
+            return PendingIntent.GetBroadcast(context, conversationId.GetHashCode(), intent, PendingIntentFlags.UpdateCurrent);
         }
 
         private static Intent createIntent(Context context, string action, string conversationId)
@@ -358,24 +358,31 @@ namespace Ozeki.Droid
                 return;
             }
 
-            if (e.Item2.FromConnection == _myself.NameAtDomain)
+            // A logout on another thread may clear _myself while this runs.
+            var myself = _myself;
+            if (myself == null)
             {
                 return;
             }
 
-            if (e.Item2.ToConnection != _myself.NameAtDomain)
+            if (e.Item2.FromConnection == myself.NameAtDomain)
             {
                 return;
             }
 
-            var messages = OzConversationManagerLocal.Instance[e.Item1.ID].GetUnviewedMessagesForParticipant(_myself.ToFriend(), MAX_CHAT_NOTIFICATION_COUNT);
+            if (e.Item2.ToConnection != myself.NameAtDomain)
+            {
+                return;
+            }
+
+            var messages = OzConversationManagerLocal.Instance[e.Item1.ID].GetUnviewedMessagesForParticipant(myself.ToFriend(), MAX_CHAT_NOTIFICATION_COUNT);
             if (messages.Count == 0)
             {
                 return;
             }
 
             messages.Reverse();
-            showNotification(e.Item1.ID, messages, _myself.ToFriend());
+            showNotification(e.Item1.ID, messages, myself.ToFriend());
         }
 
         private void conversationManagerLocal_OnMessageViewed(object sender,
@@ -386,12 +393,18 @@ namespace Ozeki.Droid
                 return;
             }
 
-            if (e.Item2.FromConnection == _myself.NameAtDomain)
+            var myself = _myself;
+            if (myself == null)
             {
                 return;
             }
 
-            if (e.Item2.ToConnection != _myself.NameAtDomain)
+            if (e.Item2.FromConnection == myself.NameAtDomain)
+            {
+                return;
+            }
+
+            if (e.Item2.ToConnection != myself.NameAtDomain)
             {
                 return;
             }

@@ -167,17 +167,32 @@ namespace Android.App
 
     public class PendingIntent
     {
-        private readonly Context context;
-        private readonly Intent intent;
+        // Android keeps one pending intent per request code, component and action;
+        // UpdateCurrent gives it the newest extras.
+        private static readonly Dictionary<(int, Type, string), PendingIntent> Kept = new Dictionary<(int, Type, string), PendingIntent>();
 
-        private PendingIntent(Context context, Intent intent)
+        private readonly Context context;
+        private Intent intent;
+
+        private PendingIntent(Context context)
         {
             this.context = context;
-            this.intent = intent;
         }
 
-        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent(context, intent);
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+        {
+            lock (Kept)
+            {
+                var key = (requestCode, intent.Component, intent.Action);
+                if (!Kept.TryGetValue(key, out var pending))
+                {
+                    Kept[key] = pending = new PendingIntent(context);
+                }
+
+                pending.intent = intent;
+                return pending;
+            }
+        }
 
         public void Send()
         {

@@ -224,9 +224,12 @@ namespace ChatClient.Tests
         public void TapOpensChatDismissCancelsMarkAsReadAndReplyMarkViewedAndReplySends()
         {
             var chat = new Chat(Device.Login("fay"), "fin");
+            var newer = new Chat(chat.Me, "flo");
             chat.Receive();
+            newer.Receive();
             Assert.Single(chat.Posted).ContentIntent.Send();
             Assert.Empty(chat.Posted);
+            Assert.Single(newer.Posted);
             var browser = Assert.IsType<OzBrowserActivity>(Activity.Running.Last());
             Assert.Equal(ActivityFlags.SingleTop | ActivityFlags.NewTask, browser.Intent.Flags);
             Assert.StartsWith(OzKernelService.GetChatGuiUrl() + "?a=Chat+client+home&", browser.Intent.GetStringExtra("url"));
@@ -243,6 +246,7 @@ namespace ChatClient.Tests
             Assert.All(chat.Conversation.Messages, m => Assert.True(m.Viewed));
 
             var lunch = chat.Receive("Lunch?");
+            newer.Receive();
             Device.Reply(Assert.Single(chat.Posted).Actions[0].ActionIntent, "Yes");
             Assert.Empty(chat.Posted);
             Assert.Equal(new[] { "Marking massage as read...", "Sending message..." }, Toast.Shown.Skip(toasts));
