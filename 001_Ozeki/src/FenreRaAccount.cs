@@ -54,14 +54,14 @@ namespace Ozeki{
 
             addLicensesPage(fileMenu);
 
-            var helpXYZ = AppSitemap.AddChild("Help", OzVisibility.HiddenInMenu);
+            var helpMenu = AppSitemap.AddChild("Help", OzVisibility.HiddenInMenu);
 
-            helpXYZ.AddChildTypeWithInitParam("About", typeof (Page_App_About), 
+            helpMenu.AddChildTypeWithInitParam("About", typeof (Page_App_About), 
                 new object[]{FenreRaLabeling_Account.Instance}, OzVisibility.InMenu, "Info.svg");
 
             // The page name must stay equal to PageName_Activation, since the add-license button
             // builds its link from that constant.
-            helpXYZ.AddChildType(PageName_Activation, typeof (Page_ProductActivation), OzVisibility.InMenu);
+            helpMenu.AddChildType(PageName_Activation, typeof (Page_ProductActivation), OzVisibility.InMenu);
 
             createDetailsPages();
         }
