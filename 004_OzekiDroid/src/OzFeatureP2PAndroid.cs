@@ -58,11 +58,11 @@ namespace Ozeki.Droid
                     return _notificationIdsByConversationId[conversationId];
                 }
 
-                var onsetIds = _notificationIdsByConversationId.Values.ToArray();
+                var usedIds = _notificationIdsByConversationId.Values.ToArray();
                 for (var i = 0; i < MAX_CHAT_NOTIFICATION_COUNT; i++)
                 {
                     var newId = ID_CHAT_NOTIFICATON_START + i;
-                    if (onsetIds.Contains(newId))
+                    if (usedIds.Contains(newId))
                     {
                         continue;
                     }
