@@ -421,7 +421,7 @@ namespace Ozeki.Droid
             base.DoStart();
 
             createNotificationChannel();
-            OzFeatureAndroid.Instance.RegisterCallback(ID_CHAT_NOTIFICATON_START, handleChatNotificationAction);
+            OzFeatureAndroid.Instance.RegisterCallback(OzChatNotificationBroadcastReceiver.MSG_CHAT_NOTIFICATION, handleChatNotificationAction);
             OzFeatureAndroid.Instance.OnActivityStateModified += featureAndroid_OnActivityStateModified;
             OzFeatureBrowser.Instance.Browser.OnBrowserCallback += browser_OnBrowserCallback;
         }
@@ -467,7 +467,7 @@ namespace Ozeki.Droid
         {
             base.DoStop();
 
-            OzFeatureAndroid.Instance.UnregisterCallback(ID_CHAT_NOTIFICATON_START);
+            OzFeatureAndroid.Instance.UnregisterCallback(OzChatNotificationBroadcastReceiver.MSG_CHAT_NOTIFICATION);
             OzFeatureAndroid.Instance.OnActivityStateModified -= featureAndroid_OnActivityStateModified;
             OzFeatureBrowser.Instance.Browser.OnBrowserCallback -= browser_OnBrowserCallback;
 
