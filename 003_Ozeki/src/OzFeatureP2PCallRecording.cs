@@ -69,9 +69,7 @@ namespace Ozeki
     public static void SaveConfig()
     {
       // Config is null before the feature initializes, so saving first passes null to UpdateItem.
-      var item = Config as OzConf;
-
-      OzConfigManager.Instance.UpdateItem(item);
+      OzConfigManager.Instance.UpdateItem(Config);
     }
 
     #endregion
